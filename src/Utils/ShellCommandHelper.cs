@@ -345,8 +345,8 @@ namespace VelmeRen.Utils
         
         public string ExtractFullChownCheckCommand(string errorOutput)
         {
-            // Same as the method above, for lines starting with "chown u+w".
-            var longestCommandMatch = Regex.Matches(errorOutput, "chown u\\+w .+?(?=\\n|$)", RegexOptions.Multiline).Cast<Match>().OrderByDescending(m => m.Value.Length).FirstOrDefault();
+            // Same as the method above, for lines starting with "chmod u+w".
+            var longestCommandMatch = Regex.Matches(errorOutput, "chmod u\\+w .+?(?=\\n|$)", RegexOptions.Multiline).Cast<Match>().OrderByDescending(m => m.Value.Length).FirstOrDefault();
             return longestCommandMatch?.Value.Trim();
         }
 
