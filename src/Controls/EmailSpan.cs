@@ -10,7 +10,7 @@ namespace VelmeRen.Controls
     public class EmailSpan : Span
     {
         public static readonly BindableProperty EmailProperty =
-            BindableProperty.Create(nameof(Email), typeof(string), typeof(HyperlinkSpan), default(string));
+            BindableProperty.Create(nameof(Email), typeof(string), typeof(EmailSpan), default(string));
 
         public string Email
         {

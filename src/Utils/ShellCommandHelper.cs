@@ -52,10 +52,13 @@ namespace VelmeRen.Utils
             process.StartInfo = startInfo;
 
             process.Start();
-            process.WaitForExit();
 
+            // stderr is read in the background while stdout is read, so neither pipe can fill up
+            // and stall the tool before it exits.
+            var errorTask = process.StandardError.ReadToEndAsync();
             output = process.StandardOutput.ReadToEnd();
-            var error = process.StandardError.ReadToEnd();
+            var error = errorTask.Result;
+            process.WaitForExit();
 
             // The exit code is read before Close, because ExitCode throws once the process has
             // been closed.
@@ -83,7 +86,7 @@ namespace VelmeRen.Utils
         {
             _logger.LogInformation($"Running bash command {command}");
 
-            Process process = new Process();
+            using Process process = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo()
             {
                 FileName = "/bin/bash",
@@ -115,14 +118,14 @@ namespace VelmeRen.Utils
         }
 
         /// <summary>
-        /// This overload returns the command's stdout through output. Both streams are read only
-        /// after the shell has exited.
+        /// This overload returns the command's stdout through output. Both streams are read while
+        /// the shell runs, so a large output can't fill a pipe and stall it.
         /// </summary>
         public int RunBashCommand(string command, out string output)
         {
             _logger.LogInformation($"Running bash command {command}");
 
-            Process process = new Process();
+            using Process process = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo()
             {
                 FileName = "/bin/bash",
@@ -141,10 +144,11 @@ namespace VelmeRen.Utils
             process.StandardInput.WriteLine(command);
             process.StandardInput.Flush();
             process.StandardInput.Close();
-            process.WaitForExit();
 
+            var errorTask = process.StandardError.ReadToEndAsync();
             output = process.StandardOutput.ReadToEnd();
-            var error = process.StandardError.ReadToEnd();
+            var error = errorTask.Result;
+            process.WaitForExit();
             _logger.LogInformation("Finished executing of bash command, exit code: {0}", process.ExitCode);
 
             LogOutput(output, error, process.ExitCode);
@@ -160,7 +164,7 @@ namespace VelmeRen.Utils
         {
             _logger.LogInformation($"Running nvram command {arguments}");
 
-            Process process = new Process
+            using Process process = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
@@ -236,7 +240,7 @@ namespace VelmeRen.Utils
         {
             _logger.LogInformation($"Running command in terminal {command}");
 
-            Process process = new Process();
+            using Process process = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo()
             {
                 FileName = "/System/Applications/Utilities/Terminal.app/Contents/MacOS/Terminal",
@@ -279,10 +283,11 @@ namespace VelmeRen.Utils
             process.StartInfo = startInfo;
 
             process.Start();
-            process.WaitForExit();
 
+            var errorTask = process.StandardError.ReadToEndAsync();
             output = process.StandardOutput.ReadToEnd();
-            var error = process.StandardError.ReadToEnd();
+            var error = errorTask.Result;
+            process.WaitForExit();
 
             var exitCode = process.ExitCode;
             process.Close();

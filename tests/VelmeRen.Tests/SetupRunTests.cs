@@ -17,10 +17,13 @@ namespace VelmeRen.Tests
             Assert.IsType<MainViewModel>(page.BindingContext);
         }
 
-        [Fact]
-        public void Run_FromCleanState_DoesEveryStep()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(4000)]
+        public void Run_FromCleanState_DoesEveryStep(int devicesAfterAdapter)
         {
-            TestApp.Reset(StraightIn);
+            // 4000 more devices make system_profiler print more than a pipe holds.
+            TestApp.Reset(StraightIn + string.Concat(Enumerable.Repeat("        USB Mouse:\n", devicesAfterAdapter)));
             var (_, page) = TestApp.Start();
 
             var viewModel = TestApp.Run(page);
