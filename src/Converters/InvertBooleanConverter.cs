@@ -11,9 +11,8 @@ namespace VelmeRen.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is bool)
+            if (value is bool boolValue)
             {
-                bool boolValue = (bool)value;
                 return !boolValue;
             }
             return value;
@@ -21,9 +20,8 @@ namespace VelmeRen.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is bool)
+            if (value is bool boolValue)
             {
-                bool boolValue = (bool)value;
                 return !boolValue;
             }
             return value;
