@@ -263,9 +263,9 @@ namespace VelmeRen.Utils
         /// Uses the same prefix rule as RunBrewCommand. Unlike that method, output is never
         /// replaced by stderr.
         /// </summary>
-        public int RunBleUtilCommand(string command, out string output)
+        public int RunBlueutilCommand(string command, out string output)
         {
-            _logger.LogInformation($"Running bleutil command {command}");
+            _logger.LogInformation($"Running blueutil command {command}");
 
             var blueutilPath = RuntimeInformation.ProcessArchitecture == Architecture.Arm64 ? "/opt/homebrew/bin/blueutil" : "/usr/local/bin/blueutil";
 
@@ -292,7 +292,7 @@ namespace VelmeRen.Utils
             var exitCode = process.ExitCode;
             process.Close();
 
-            _logger.LogInformation("Finished executing of bleutil command, exit code: {0}", exitCode);
+            _logger.LogInformation("Finished executing of blueutil command, exit code: {0}", exitCode);
             LogOutput(output, error, exitCode);
 
             return exitCode;

@@ -181,7 +181,7 @@ namespace VelmeRen.ViewModels
         {
             foreach (var command in new[] { "-p 0", "-p 1" })
             {
-                if (_shellCommandHelper.RunBleUtilCommand(command, out var output) != 0)
+                if (_shellCommandHelper.RunBlueutilCommand(command, out var output) != 0)
                 {
                     return $"blueutil {command} failed. {output}";
                 }
